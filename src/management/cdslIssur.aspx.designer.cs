@@ -1,0 +1,4 @@
+public partial class management_cdslIssur
+{
+    protected global::DevExpress.Web.ASPxGridView.ASPxGridView gridProduct;
+}
