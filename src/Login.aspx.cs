@@ -34,6 +34,8 @@ public partial class Login : Page
             "ls_lastCompany, ls_lastSegment, ls_lastFinYear, ls_lastSettlementNo, user_branchHierarchy", "ls_userid = " + int.Parse(user)).Rows[0];
         string segment = ddlSegment.SelectedValue == "" ? last["ls_lastSegment"].ToString() : ddlSegment.SelectedValue;
         string company = last["ls_lastCompany"].ToString();
+        // A segment picked here becomes the user's last segment, which the pages read back.
+        oDBEngine.SetFieldValue("tbl_trans_Lastsegment", "ls_lastSegment = " + int.Parse(segment), "ls_userid = " + int.Parse(user));
         // The company's exchange segment whose name is the segment's name, as ClearingFee finds it.
         string[,] internalId = oDBEngine.GetFieldValue("tbl_master_companyExchange",
             "exch_internalId", "exch_compId = '" + company.Replace("'", "''") + "' and isnull((select exh_shortName from tbl_master_exchange where exh_cntId = exch_exchId) + '-' + exch_segmentId, exch_membershipType)"

@@ -17,7 +17,7 @@ public class Site
     public string Url, Html;
     public HttpResponseMessage Response;
 
-    public static Site SignedIn(string user = "1", string segment = "")
+    public static Site SignedIn(string user = "1", string segment = "2")
     {
         var site = new Site();
         site.Get("Login.aspx");
@@ -116,7 +116,7 @@ public class Site
     public List<string[]> Rows(string gridId)
     {
         string table = Regex.Match(Html, "id=\"" + gridId + "\".*?</table>", RegexOptions.Singleline).Value;
-        return Regex.Matches(table, "<tr[^>]*>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>().Skip(1)
+        return Regex.Matches(table, "<tr(?! class=\"dxgvFilterRow)[^>]*>(.*?)</tr>", RegexOptions.Singleline).Cast<Match>().Skip(1)
             .Select(r => Regex.Matches(r.Groups[1].Value, "<td[^>]*>(.*?)</td>", RegexOptions.Singleline).Cast<Match>()
                 .Select(c => HttpUtility.HtmlDecode(Regex.Replace(c.Groups[1].Value, "<[^>]*>", "")).Trim()).ToArray())
             .Where(r => r.Length > 1).ToList();
