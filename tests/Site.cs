@@ -40,7 +40,7 @@ public class Site
     }
 
     public byte[] Bytes { get { return Response.Content.ReadAsByteArrayAsync().Result; } }
-    public string FileName { get { return Response.Content.Headers.ContentDisposition.FileName; } }
+    public string FileName { get { return Response.Content.Headers.ContentDisposition.FileName.Trim('"'); } }
 
     /// <summary>The form's fields as the browser would post them: inputs, checked boxes, selected options.</summary>
     public Dictionary<string, string> Fields()

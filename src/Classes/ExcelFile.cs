@@ -30,7 +30,7 @@ public class ExcelFile
         HttpResponse response = HttpContext.Current.Response;
         response.Clear();
         response.ContentType = contentType;
-        response.AddHeader("Content-Disposition", "attachment; filename=" + fileName);
+        response.AddHeader("Content-Disposition", "attachment; filename=\"" + fileName + "\"");
         response.BinaryWrite(content.ToArray());
         response.End();
     }

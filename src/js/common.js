@@ -90,3 +90,10 @@ function ReceiveServerData(result) {
   byId(activePicker.getAttribute('data-hidden-' + kind) || activePicker.getAttribute('data-hidden')).value = value;
 }
 function ReceiveSvrData(result) { ReceiveServerData(result); }
+window.addEventListener('DOMContentLoaded', function () {
+  var pickers = document.querySelectorAll('.picker');
+  for (var i = 0; i < pickers.length; i++)
+    pickers[i].innerHTML = '<input type="text" onkeyup="PickerSearch(this)" /> <select multiple="multiple" size="4"></select> '
+      + '<input type="button" value="Done" onclick="PickerDone(this)" /> <span class="picked"></span>';
+  ApplyGroup();
+});

@@ -134,21 +134,9 @@ class Engine
         db.CreateFunction("getdate", () => Text(DateTime.Now), false);
         db.CreateFunction("tsql_convert", (string t, object v) => TsqlConvert(t, v, null));
         db.CreateFunction("tsql_convert", (string t, object v, object s) => TsqlConvert(t, v, s));
-        db.CreateFunction("len", (object v) => v == null ? (object)null : (long)Text(v).TrimEnd().Length);
         db.CreateFunction("year", (object v) => (long)Date(v).Year);
         db.CreateFunction("month", (object v) => (long)Date(v).Month);
-        db.CreateFunction("day", (object v) => (long)Date(v).Day);
         db.CreateFunction("charindex", (string sub, string s) => s == null || sub == null ? 0L : (long)s.IndexOf(sub, StringComparison.OrdinalIgnoreCase) + 1);
-        db.CreateFunction("dateadd", (string part, long n, object v) =>
-        {
-            var d = Date(v);
-            return Text(part.StartsWith("m") ? d.AddMonths((int)n) : part.StartsWith("y") ? d.AddYears((int)n) : d.AddDays(n));
-        });
-        db.CreateFunction("datediff", (string part, object a, object b) =>
-        {
-            DateTime x = Date(a), y = Date(b);
-            return part.StartsWith("m") ? (long)((y.Year - x.Year) * 12 + y.Month - x.Month) : part.StartsWith("y") ? (long)(y.Year - x.Year) : (long)(y.Date - x.Date).TotalDays;
-        });
     }
 
     // ---- tokens ----
@@ -248,7 +236,6 @@ class Engine
             if (!call) continue;
             if (t[i].Is("isnull")) t[i] = new Token('W', "ifnull");
             else if (t[i].Is("scope_identity")) t[i] = new Token('W', "last_insert_rowid");
-            else if (t[i].Is("dateadd") || t[i].Is("datediff")) t[i + 2] = new Token('S', t[i + 2].Text.ToLowerInvariant());
             else if (t[i].Is("convert"))
             {
                 int comma = i + 2;

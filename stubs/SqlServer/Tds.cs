@@ -341,71 +341,31 @@ class RpcReader
         return ms.ToArray();
     }
 
+    // The parameter types SqlClient sends for the pages' values: int, DateTime and strings.
     public object TypedValue()
     {
         int type = Byte();
         switch (type)
         {
-            case 0x26: case 0x68: case 0x6D: case 0x6E: case 0x6F:
+            case 0x26: case 0x6F:
                 {
                     Byte();
                     int len = Byte();
                     if (len == 0) return null;
                     var b = Take(len);
                     if (type == 0x26) return len == 1 ? b[0] : len == 2 ? BitConverter.ToInt16(b, 0) : len == 4 ? BitConverter.ToInt32(b, 0) : BitConverter.ToInt64(b, 0);
-                    if (type == 0x68) return b[0] != 0 ? 1L : 0L;
-                    if (type == 0x6D) return len == 4 ? BitConverter.ToSingle(b, 0) : BitConverter.ToDouble(b, 0);
-                    if (type == 0x6E) return (len == 4 ? BitConverter.ToInt32(b, 0) : ((long)BitConverter.ToInt32(b, 0) << 32) | BitConverter.ToUInt32(b, 4)) / 10000.0;
-                    int days = len == 4 ? BitConverter.ToUInt16(b, 0) : BitConverter.ToInt32(b, 0);
-                    var date = new DateTime(1900, 1, 1).AddDays(days);
-                    return len == 4 ? date.AddMinutes(BitConverter.ToUInt16(b, 2)) : date.AddMilliseconds(Math.Round(BitConverter.ToInt32(b, 4) / 0.3));
+                    return new DateTime(1900, 1, 1).AddDays(BitConverter.ToInt32(b, 0)).AddMilliseconds(Math.Round(BitConverter.ToInt32(b, 4) / 0.3));
                 }
-            case 0x6A: case 0x6C:
-                {
-                    Byte(); Byte(); int scale = Byte();
-                    int len = Byte();
-                    if (len == 0) return null;
-                    int sign = Byte();
-                    var mag = Take(len - 1);
-                    var big = new System.Numerics.BigInteger(mag.Concat(new byte[] { 0 }).ToArray());
-                    double v = (double)big / Math.Pow(10, scale);
-                    return sign == 1 ? v : -v;
-                }
-            case 0xE7: case 0xA7: case 0xEF: case 0xAF: case 0xA5: case 0xAD:
+            case 0xE7: case 0xA7:
                 {
                     int max = U16();
-                    bool text = type != 0xA5 && type != 0xAD;
-                    if (text) Pos += 5;
+                    Pos += 5;
                     byte[] b;
                     if (max == 0xFFFF) b = Plp();
                     else { int len = U16(); b = len == 0xFFFF ? null : Take(len); }
                     if (b == null) return null;
-                    if (!text) return b;
-                    return type == 0xE7 || type == 0xEF ? Encoding.Unicode.GetString(b) : Encoding.Latin1.GetString(b);
+                    return type == 0xE7 ? Encoding.Unicode.GetString(b) : Encoding.Latin1.GetString(b);
                 }
-            case 0x28:
-                {
-                    int len = Byte();
-                    if (len == 0) return null;
-                    var b = Take(3);
-                    return new DateTime(1, 1, 1).AddDays(b[0] | (b[1] << 8) | (b[2] << 16));
-                }
-            case 0x2A:
-                {
-                    int scale = Byte(); int len = Byte();
-                    if (len == 0) return null;
-                    var b = Take(len);
-                    long ticks = 0;
-                    for (int i = len - 4; i >= 0; i--) ticks = (ticks << 8) | b[i];
-                    var date = new DateTime(1, 1, 1).AddDays(b[len - 3] | (b[len - 2] << 8) | (b[len - 1] << 16));
-                    return date.AddTicks(ticks * (long)Math.Pow(10, 7 - scale));
-                }
-            case 0x30: return (long)Byte();
-            case 0x34: return (long)BitConverter.ToInt16(Take(2), 0);
-            case 0x38: return (long)BitConverter.ToInt32(Take(4), 0);
-            case 0x7F: return BitConverter.ToInt64(Take(8), 0);
-            case 0x3E: return BitConverter.ToDouble(Take(8), 0);
-            case 0x32: return (long)Byte();
             default: throw new NotSupportedException("parameter type 0x" + type.ToString("X2"));
         }
     }
