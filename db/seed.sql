@@ -40,7 +40,8 @@ INSERT INTO Trans_DPSlips (Slip_DPID, Slip_Type, Slip_Number, Slip_Segment, Slip
   ('12034500', 'Offline', 'S1002', '3', 'CL0002', 'INE009A01021', 15, 22500, '1203450000000034', '2026240', 'N', '2026241', 'N', '2026-12-11', 'Delivery Out', '2026-12-10');
 INSERT INTO Trans_ExchangeTrades (Trade_CompanyID, Trade_SegmentID, Trade_CustomerID, Trade_Date, Trade_Number, Trade_Symbol, Trade_BuySell, Trade_Quantity, Trade_Price)
   VALUES ('COM001', 2, 'CL0001', '2026-12-10', 'T1001', 'NIFTY26DECFUT', 'B', 75, 24500), ('COM001', 2, 'CL0001', '2026-12-10', 'T1002', 'NIFTY26DECFUT', 'S', 75, 24620),
-  ('COM001', 2, 'CL0002', '2026-12-10', 'T1003', 'BANKNIFTY26DECFUT', 'B', 30, 52100), ('COM001', 2, 'CL0003', '2026-12-11', 'T1004', 'NIFTY26DECFUT', 'B', 150, 24710);
+  ('COM001', 2, 'CL0002', '2026-12-10', 'T1003', 'BANKNIFTY26DECFUT', 'B', 30, 52100), ('COM001', 2, 'CL0003', '2026-12-11', 'T1004', 'NIFTY26DECFUT', 'B', 150, 24710),
+  ('COM001', 4, 'CL0002', '2026-12-10', 'T2001', 'GOLDM', 'B', 10, 61200);
 INSERT INTO Config_ScripMain (ScripMain_GroupID, ScripMain_CID, ScripMain_CompanyID, ScripMain_SegmentID, ScripMain_Mode, ScripMain_PositionType, ScripMain_DateFrom, ScripMain_Decimal, ScripMain_RoundPattern, ScripMain_PriceBasis, ScripMain_GenerateMTM, ScripMain_PostCharges, ScripMain_CreateUser, ScripMain_CreateDateTime)
   VALUES (NULL, 'CL0001', 'COM001', 2, '2', '2', '2026-04-01', 2, '2', '2', '2', '1', 1, '2026-04-01');
 INSERT INTO Config_ScripDetail (ScripDetail_MainID, ScripDetail_AssetID, ScripDetail_SlabCode, ScripDetail_Rate) VALUES (1, 0, '0', 0.05), (1, 1, 'SL01', 0.03);
