@@ -532,7 +532,7 @@ public partial class management_GeneratePayout : System.Web.UI.Page, System.Web.
         }
         ViewState["DtGrid"] = DtGrid;
         string dt1 = oconverter.ArrangeDate2(dtFor.Value.ToString());
-        ScriptManager.RegisterStartupScript(this, this.GetType(), "JSct", "displaydate('" + dt1 + "')", true);
+        ScriptManager.RegisterStartupScript(this, this.GetType(), "JSct", "displaydate('" + dt1 + "');", true);
         ScriptManager.RegisterStartupScript(this, this.GetType(), "line", "line();", true);
     }
     protected void grdBilling_RowCreated(object sender, GridViewRowEventArgs e)
