@@ -54,7 +54,7 @@ public class ExcelFile
     public void ExportToPDF(DataTable table, string fileName, string title, DataTable header, DataTable footer)
     {
         if (GlobalFontSettings.FontResolver == null)
-            GlobalFontSettings.FontResolver = new DevExpress.Web.ASPxGridView.Export.DejaVuFontResolver();
+            GlobalFontSettings.FontResolver = new DejaVuFontResolver();
         PdfDocument document = new PdfDocument();
         document.Info.Title = title;
         XGraphics g = null;
@@ -77,5 +77,19 @@ public class ExcelFile
         MemoryStream stream = new MemoryStream();
         document.Save(stream);
         Send(fileName + ".pdf", "application/pdf", stream);
+    }
+}
+
+/// <summary>PDFsharp finds no fonts by itself on Linux: this hands it Debian's DejaVu Sans.</summary>
+public class DejaVuFontResolver : IFontResolver
+{
+    public FontResolverInfo ResolveTypeface(string familyName, bool bold, bool italic)
+    {
+        return new FontResolverInfo(bold ? "DejaVuSans-Bold" : "DejaVuSans");
+    }
+
+    public byte[] GetFont(string faceName)
+    {
+        return File.ReadAllBytes("/usr/share/fonts/truetype/dejavu/" + faceName + ".ttf");
     }
 }

@@ -9,8 +9,6 @@ namespace DevExpress.Web.ASPxEditors
     /// <summary>A drop-down list whose Value is the selected item's value.</summary>
     public class ASPxComboBox : DropDownList
     {
-        public string ClientInstanceName { get; set; }
-
         public object Value
         {
             get { return SelectedItem == null ? null : SelectedItem.Value; }

@@ -41,7 +41,7 @@ namespace DevExpress.Web.ASPxGridView
 
     public class GridViewColumnCollection : Collection<GridViewColumn> { }
 
-    public enum ColumnCommandButtonType { Edit, Delete, Update, Cancel }
+    public enum ColumnCommandButtonType { Edit, Delete }
 
     public class ASPxGridViewCustomCallbackEventArgs : EventArgs
     {
@@ -57,11 +57,10 @@ namespace DevExpress.Web.ASPxGridView
 
     public class ASPxGridViewCommandButtonEventArgs : EventArgs
     {
-        public ASPxGridViewCommandButtonEventArgs(ColumnCommandButtonType type, int visibleIndex) { ButtonType = type; VisibleIndex = visibleIndex; Enabled = true; Visible = true; }
+        public ASPxGridViewCommandButtonEventArgs(ColumnCommandButtonType type, int visibleIndex) { ButtonType = type; VisibleIndex = visibleIndex; Enabled = true; }
         public ColumnCommandButtonType ButtonType { get; private set; }
         public int VisibleIndex { get; private set; }
         public bool Enabled { get; set; }
-        public bool Visible { get; set; }
     }
 
     public class ASPxGridViewSettings
@@ -132,8 +131,6 @@ namespace DevExpress.Web.ASPxGridView
             if (!string.IsNullOrEmpty(State["s"])) view.Sort = "[" + State["s"] + "]" + (State["d"] == "1" ? " DESC" : "");
             return view;
         }
-
-        public int VisibleRowCount { get { return View().Count; } }
 
         public object GetRowValues(int visibleIndex, string fieldName) { return View()[visibleIndex][fieldName]; }
 
@@ -299,7 +296,7 @@ namespace DevExpress.Web.ASPxGridView
         {
             var e = new ASPxGridViewCommandButtonEventArgs(type, index);
             if (CommandButtonInitialize != null) CommandButtonInitialize(this, e);
-            if (e.Visible) w.Write(e.Enabled ? Command(command, label) : "<span class=\"dxgvDisabled\">" + label + "</span> ");
+            w.Write(e.Enabled ? Command(command, label) : "<span class=\"dxgvDisabled\">" + label + "</span> ");
         }
 
         const string ClientScript = @"var ASPxClientGridView = {

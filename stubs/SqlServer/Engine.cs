@@ -395,12 +395,23 @@ class Engine
                 Run(Parse(t, ref i, false), ctx);
                 return null;
             }
-            catch (Exception e) when (e is SqlError || e is SqliteException || e is FormatException || e is IOException || e is XmlException || e is InvalidCastException)
+            catch (Exception e) when (IsSqlError(e))
             {
-                return e is SqliteException se ? se.Message.Replace("SQLite Error " + se.SqliteErrorCode + ": ", "") : e.Message;
+                return Message(e);
             }
             finally { DropTemps(ctx); }
         }
+    }
+
+    // The errors a statement can meet, which reach the caller as SQL Server errors.
+    static bool IsSqlError(Exception e)
+    {
+        return e is SqlError || e is SqliteException || e is FormatException || e is IOException || e is XmlException || e is InvalidCastException;
+    }
+
+    static string Message(Exception e)
+    {
+        return e is SqliteException se ? se.Message.Replace("SQLite Error " + se.SqliteErrorCode + ": ", "") : e.Message;
     }
 
     void DropTemps(Context ctx)
@@ -460,9 +471,9 @@ class Engine
                 returnStatus = ctx.ReturnStatus;
                 return null;
             }
-            catch (Exception e) when (e is SqlError || e is SqliteException || e is FormatException || e is IOException || e is XmlException || e is InvalidCastException)
+            catch (Exception e) when (IsSqlError(e))
             {
-                return e is SqliteException se ? se.Message.Replace("SQLite Error " + se.SqliteErrorCode + ": ", "") : e.Message;
+                return Message(e);
             }
             finally { DropTemps(ctx); }
         }
@@ -485,9 +496,9 @@ class Engine
                     break;
                 case "TRY":
                     try { Run(s.Body, ctx); }
-                    catch (Exception e) when (e is SqlError || e is SqliteException || e is FormatException || e is IOException || e is XmlException)
+                    catch (Exception e) when (IsSqlError(e))
                     {
-                        ctx.Vars["@error_message"] = e is SqliteException se ? se.Message.Replace("SQLite Error " + se.SqliteErrorCode + ": ", "") : e.Message;
+                        ctx.Vars["@error_message"] = Message(e);
                         Run(s.Else, ctx);
                     }
                     break;
@@ -736,7 +747,6 @@ class Engine
         if (values.Count > 0 && values.All(v => v is string s && Regex.IsMatch(s, @"^\d{4}-\d\d-\d\d \d\d:\d\d:\d\d(\.\d+)?$"))) return 'D';
         if (decl.Contains("date") || decl.Contains("time")) return 'D';
         if (values.Any(v => v is string)) return 'S';
-        if (values.Any(v => v is byte[])) return 'B';
         if (values.Any(v => v is double) || decl.Contains("dec") || decl.Contains("num") || decl.Contains("money") || decl.Contains("real") || decl.Contains("float")) return 'F';
         if (values.Count > 0 || decl.Contains("int") || decl == "bit") return 'I';
         return 'S';

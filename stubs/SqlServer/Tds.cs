@@ -51,7 +51,7 @@ class TokenWriter
         B(0xAA); U16((int)t.Stream.Length); W.Write(t.Stream.ToArray());
     }
 
-    // Column types: 'I' bigint, 'F' float, 'D' datetime, 'B' varbinary, else nvarchar.
+    // Column types: 'I' bigint, 'F' float, 'D' datetime, else nvarchar.
     public void TypeInfo(char type)
     {
         switch (type)
@@ -59,7 +59,6 @@ class TokenWriter
             case 'I': B(0x26); B(8); break;
             case 'F': B(0x6D); B(8); break;
             case 'D': B(0x6F); B(8); break;
-            case 'B': B(0xA5); U16(8000); break;
             default: B(0xE7); U16(8000); W.Write(Collation); break;
         }
     }
@@ -78,9 +77,6 @@ class TokenWriter
                 W.Write((int)(d.Date - new DateTime(1900, 1, 1)).TotalDays);
                 W.Write((int)Math.Round(d.TimeOfDay.TotalMilliseconds * 0.3));
                 break;
-            case 'B':
-                if (isNull) { U16(0xFFFF); break; }
-                var bytes = (byte[])v; U16(bytes.Length); W.Write(bytes); break;
             default:
                 if (isNull) { U16(0xFFFF); break; }
                 string s = Engine.Text(v);
