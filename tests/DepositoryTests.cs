@@ -1,6 +1,7 @@
 using System.Collections.Generic;
 using System.Data.SqlClient;
 using System.IO;
+using System.Linq;
 using Xunit;
 
 public class DepositoryTests
@@ -22,7 +23,7 @@ public class DepositoryTests
     {
         var site = Site.SignedIn();
         site.Get("management/cdslIssur.aspx");
-        Assert.Equal(3, site.Rows("gridProduct").Count);
+        Assert.Equal(new[] { "Infosys Ltd", "ITC Ltd", "Reliance Industries Ltd" }, site.Rows("gridProduct").Select(r => r[1]));
         site.GridCommand("gridProduct", "CUSTOM|s");
         Assert.Contains("dxgvFilter", site.Html);
         site.GridCommand("gridProduct", "FILTER|Issuer_Name|inf");
@@ -65,6 +66,8 @@ public class DepositoryTests
         var site = Site.SignedIn();
         Import(site, "frmImportNsdlTransactions.aspx", "FileUpload1", "n.txt", file, new Dictionary<string, string> { { "btnImport", "Import" }, { "ddlVersion", "2" } });
         Assert.Contains("alert('The file does not fit version 2.", site.Html);
+        Import(site, "frmImportNsdlTransactions.aspx", "FileUpload1", "q.txt", file.Replace("~25~", "~abc~"), new Dictionary<string, string> { { "btnImport", "Import" }, { "ddlVersion", "1" } });
+        Assert.Contains("alert('The file does not fit version 1. Error converting data type varchar to numeric.');", site.Html);
         Assert.Equal(0L, Scalar("select count(*) from Trans_NsdlTransactions"));
         Import(site, "frmImportNsdlTransactions.aspx", "FileUpload1", "n.txt", file, new Dictionary<string, string> { { "btnImport", "Import" }, { "ddlVersion", "1" } });
         Assert.Contains("File n.txt has been imported successfully.", site.Text);

@@ -43,8 +43,8 @@ class Context
 class Engine
 {
     readonly SqliteConnection db;
-    readonly Dictionary<string, (List<(string name, List<Token> def, bool output)> prms, List<Stmt> body)> procs =
-        new Dictionary<string, (List<(string, List<Token>, bool)>, List<Stmt>)>(StringComparer.OrdinalIgnoreCase);
+    readonly Dictionary<string, (List<(string name, string type, List<Token> def, bool output)> prms, List<Stmt> body)> procs =
+        new Dictionary<string, (List<(string, string, List<Token>, bool)>, List<Stmt>)>(StringComparer.OrdinalIgnoreCase);
     readonly Dictionary<long, XmlDocument> xmlDocs = new Dictionary<long, XmlDocument>();
     long nextHandle = 1;
 
@@ -56,11 +56,24 @@ class Engine
         RegisterFunctions();
         var files = fresh ? new[] { "schema.sql", "seed.sql", "procedures.sql" } : new[] { "procedures.sql" };
         foreach (var f in files)
+        {
             foreach (var batch in Regex.Split(File.ReadAllText(Path.Combine(dbFolder, f)), @"^\s*GO\s*$", RegexOptions.Multiline | RegexOptions.IgnoreCase))
             {
                 string error = RunBatch(batch, new Dictionary<string, object>(), new List<object>());
                 if (error != null) throw new Exception(f + ": " + error + "\n" + batch);
             }
+            if (f == "schema.sql") ConvertOnWrite();
+        }
+    }
+
+    // A value written to a typed column is converted to the column's type, as SQL Server does.
+    void ConvertOnWrite()
+    {
+        foreach (var table in Query("SELECT name FROM sqlite_master WHERE type = 'table' AND name NOT LIKE 'sqlite%'", null).Rows)
+            foreach (var c in Query("PRAGMA table_info(" + table[0] + ")", null).Rows)
+                if (!IsStringType((string)c[2]) && Convert.ToInt64(c[5]) == 0)
+                    foreach (var on in new[] { "INSERT", "UPDATE OF " + c[1] })
+                        Exec($"CREATE TRIGGER {table[0]}_{c[1]}_{on[0]} AFTER {on} ON {table[0]} BEGIN UPDATE {table[0]} SET {c[1]} = tsql_convert('{c[2]}', {c[1]}) WHERE rowid = NEW.rowid; END", null);
     }
 
     // ---- values ----
@@ -114,15 +127,22 @@ class Engine
             }
             return Text(v);
         }
-        if (type == "date") return TryDate(v, out d) ? d.ToString("yyyy-MM-dd") : null;
-        if (type.Contains("date")) return TryDate(v, out d) ? Text(d) : null;
-        if (type.Contains("int") || type == "bit")
-            return v is string s ? (long)double.Parse(s, CultureInfo.InvariantCulture) : Convert.ToInt64(v);
-        if (type.Contains("dec") || type.Contains("num") || type.Contains("money") || type.Contains("float") || type.Contains("real"))
+        if (type.Contains("date"))
         {
-            double x = Convert.ToDouble(v, CultureInfo.InvariantCulture);
+            if (TryDate(v, out d)) return type == "date" ? d.ToString("yyyy-MM-dd") : Text(d);
+            if (v is string s && s.Trim().Length > 0) throw new SqlError("Conversion failed when converting date and/or time from character string.");
+            return null;
+        }
+        bool isInt = type.Contains("int") || type == "bit";
+        if (isInt || type.Contains("dec") || type.Contains("num") || type.Contains("money") || type.Contains("float") || type.Contains("real"))
+        {
+            decimal x;
+            if (!(v is string s)) x = Convert.ToDecimal(v, CultureInfo.InvariantCulture);
+            else if (!decimal.TryParse(s, NumberStyles.Float, CultureInfo.InvariantCulture, out x) && !(isInt && s.Trim().Length == 0))
+                throw new SqlError(isInt ? "Conversion failed when converting the varchar value '" + s + "' to data type int." : "Error converting data type varchar to numeric.");
+            if (isInt) return (long)Math.Truncate(x);
             var m = Regex.Match(type, @",\s*(\d+)");
-            return m.Success ? Math.Round(x, int.Parse(m.Groups[1].Value)) : x;
+            return (double)(m.Success ? Math.Round(x, int.Parse(m.Groups[1].Value), MidpointRounding.AwayFromZero) : x);
         }
         return v;
     }
@@ -411,7 +431,7 @@ class Engine
 
     static string Message(Exception e)
     {
-        return e is SqliteException se ? se.Message.Replace("SQLite Error " + se.SqliteErrorCode + ": ", "") : e.Message;
+        return e is SqliteException ? Regex.Replace(e.Message, @"^SQLite Error \d+: '(.*)'\.$", "$1", RegexOptions.Singleline) : e.Message;
     }
 
     void DropTemps(Context ctx)
@@ -425,7 +445,7 @@ class Engine
         string name = t[i].Text.Trim('"');
         if (name.Equals("dbo", StringComparison.OrdinalIgnoreCase)) { i += 2; name = t[i].Text.Trim('"'); }
         i++;
-        var prms = new List<(string, List<Token>, bool)>();
+        var prms = new List<(string, string, List<Token>, bool)>();
         while (!t[i].Is("as"))
         {
             if (t[i].Kind == 'W' && t[i].Text.StartsWith("@"))
@@ -433,7 +453,10 @@ class Engine
                 string p = t[i].Text;
                 List<Token> def = null;
                 bool output = false;
-                i++;
+                int typeEnd = ++i;
+                while (!(t[typeEnd].IsP("=") || t[typeEnd].IsP(",") || t[typeEnd].Is("as") || t[typeEnd].Is("output") || t[typeEnd].Is("out")))
+                    typeEnd = t[typeEnd].IsP("(") ? Close(t, typeEnd) + 1 : typeEnd + 1;
+                string type = Join(t.GetRange(i, typeEnd - i));
                 while (!(t[i].IsP(",") || t[i].Is("as")))
                 {
                     if (t[i].IsP("(")) i = Close(t, i);
@@ -441,7 +464,7 @@ class Engine
                     else if (t[i].Is("output") || t[i].Is("out")) output = true;
                     i++;
                 }
-                prms.Add((p, def, output));
+                prms.Add((p, type, def, output));
             }
             else i++;
         }
@@ -460,14 +483,14 @@ class Engine
             var ctx = new Context { Vars = new Dictionary<string, object>(), Results = results };
             try
             {
-                foreach (var (p, def, _) in proc.prms)
+                foreach (var (p, type, def, _) in proc.prms)
                 {
-                    if (args.TryGetValue(p, out var v)) ctx.Vars[p] = v;
+                    if (args.TryGetValue(p, out var v)) ctx.Vars[p] = TsqlConvert(type, v, null);
                     else if (def != null) ctx.Vars[p] = def[0].Is("null") ? null : def[0].Kind == 'N' ? (object)double.Parse(def[0].Text, CultureInfo.InvariantCulture) : def[0].Text;
                     else return "Procedure or function '" + name + "' expects parameter '" + p + "', which was not supplied.";
                 }
                 Run(proc.body, ctx);
-                foreach (var (p, _, output) in proc.prms) if (output) outputs[p] = ctx.Vars[p];
+                foreach (var (p, _, _, output) in proc.prms) if (output) outputs[p] = ctx.Vars[p];
                 returnStatus = ctx.ReturnStatus;
                 return null;
             }
@@ -579,7 +602,7 @@ class Engine
         {
             string name = t[2].Text;
             if (name.StartsWith("tmp_")) { ctx.TempTables.Add(name); Exec("DROP TABLE IF EXISTS " + name, null); }
-            Exec(Regex.Replace(Translate(t), @"\bint\s+IDENTITY\s*\(\s*1\s*,\s*1\s*\)\s*PRIMARY\s+KEY", "INTEGER PRIMARY KEY AUTOINCREMENT", RegexOptions.IgnoreCase)
+            Exec(Regex.Replace(Regex.Replace(Translate(t), @"\bn?(var)?char\s*\(\s*\w+\s*\)", "$0 COLLATE NOCASE", RegexOptions.IgnoreCase), @"\bint\s+IDENTITY\s*\(\s*1\s*,\s*1\s*\)\s*PRIMARY\s+KEY", "INTEGER PRIMARY KEY AUTOINCREMENT", RegexOptions.IgnoreCase)
                 .Replace("CREATE TABLE tmp_", "CREATE TEMP TABLE tmp_"), null);
         }
         else if (first.Is("drop") && t.Count > 2 && t[1].Is("table")) Exec("DROP TABLE IF EXISTS " + t[2].Text, null);
