@@ -2,7 +2,8 @@
 INSERT INTO tbl_master_company VALUES ('COM001', 'Sunrise Securities Ltd');
 INSERT INTO tbl_master_exchange VALUES (1, 'NSE'), (2, 'BSE'), (3, 'MCX');
 INSERT INTO tbl_master_companyExchange VALUES (1, 'COM001', 1, 'CM', 'NSE', 'NSECM01'), (2, 'COM001', 1, 'FO', 'NSE', 'NSEFO01'),
-  (3, 'COM001', NULL, NULL, 'CDSL', '12034500'), (4, 'COM001', 2, 'COMM', 'BSE', 'BSECOM1');
+  (3, 'COM001', NULL, NULL, 'CDSL', '12034500'), (4, 'COM001', 2, 'COMM', 'BSE', 'BSECOM1'),
+  (5, 'COM001', 2, 'CM', 'BSE', 'BSECM01'), (6, 'COM001', 3, 'COMM', 'MCX', 'MCXCOM1');
 INSERT INTO tbl_master_segment VALUES (1, 'NSE-CM'), (2, 'NSE-FO'), (3, 'BSE-CM'), (4, 'MCX-COMM'), (5, 'BSE-COMM'), (9, 'CDSL');
 INSERT INTO tbl_master_user VALUES (1, 'admin', '1,2,3'), (2, 'guest', '1');
 INSERT INTO tbl_trans_Lastsegment VALUES (1, 'COM001', 2, '2026-2027', '2026240F'), (2, 'COM001', 2, '2026-2027', '2026240F');
@@ -41,7 +42,7 @@ INSERT INTO Trans_DPSlips (Slip_DPID, Slip_Type, Slip_Number, Slip_Segment, Slip
 INSERT INTO Trans_ExchangeTrades (Trade_CompanyID, Trade_SegmentID, Trade_CustomerID, Trade_Date, Trade_Number, Trade_Symbol, Trade_BuySell, Trade_Quantity, Trade_Price)
   VALUES ('COM001', 2, 'CL0001', '2026-12-10', 'T1001', 'NIFTY26DECFUT', 'B', 75, 24500), ('COM001', 2, 'CL0001', '2026-12-10', 'T1002', 'NIFTY26DECFUT', 'S', 75, 24620),
   ('COM001', 2, 'CL0002', '2026-12-10', 'T1003', 'BANKNIFTY26DECFUT', 'B', 30, 52100), ('COM001', 2, 'CL0003', '2026-12-11', 'T1004', 'NIFTY26DECFUT', 'B', 150, 24710),
-  ('COM001', 4, 'CL0002', '2026-12-10', 'T2001', 'GOLDM', 'B', 10, 61200);
+  ('COM001', 4, 'CL0002', '2026-12-10', 'T2001', 'GOLDM', 'B', 10, 61200), ('COM001', 6, 'CL0003', '2026-12-10', 'T3001', 'CRUDEOIL', 'S', 2, 6150);
 INSERT INTO Config_ScripMain (ScripMain_GroupID, ScripMain_CID, ScripMain_CompanyID, ScripMain_SegmentID, ScripMain_Mode, ScripMain_PositionType, ScripMain_DateFrom, ScripMain_Decimal, ScripMain_RoundPattern, ScripMain_PriceBasis, ScripMain_GenerateMTM, ScripMain_PostCharges, ScripMain_CreateUser, ScripMain_CreateDateTime)
   VALUES (NULL, 'CL0001', 'COM001', 2, '2', '2', '2026-04-01', 2, '2', '2', '2', '1', 1, '2026-04-01');
 INSERT INTO Config_ScripDetail (ScripDetail_MainID, ScripDetail_AssetID, ScripDetail_SlabCode, ScripDetail_Rate) VALUES (1, 0, '0', 0.05), (1, 1, 'SL01', 0.03);

@@ -42,6 +42,7 @@ public class TradeExportTests
         Assert.Equal(new[] { "CL0001_20261210.csv", "CL0002_20261210.csv" }, Export(new Dictionary<string, string> { { "ChkForSeparateFiles", "on" } }).Keys.OrderBy(k => k));
         Assert.DoesNotContain("A001", Export(new Dictionary<string, string> { { "bc", "rdbranchclientExcepted" }, { "HiddenField_Branch", "1" } })["Trades_20261210.csv"]);
         Assert.Contains("10-12-2026|T2001|B002|GOLDM|B|10|61200", Export(new Dictionary<string, string>(), "5")["Trades_20261210.csv"]);
+        Assert.Contains("10-12-2026|T3001|C003|CRUDEOIL|S|2|6150", Export(new Dictionary<string, string>(), "4")["Trades_20261210.csv"]);
         Assert.Contains("NoRecordAlert();", Export(new Dictionary<string, string>(), "2", "12-12-2026")["page"]);
     }
 }

@@ -16,8 +16,12 @@ function ApplyGroup() {
   var ddl = byId('ddlGroup');
   if (!ddl) return;
   var rows = document.querySelectorAll('[class*="by"]');
-  for (var i = 0; i < rows.length; i++)
-    if (/\bby\d\b/.test(rows[i].className)) rows[i].style.display = (' ' + rows[i].className + ' ').indexOf(' by' + ddl.value + ' ') >= 0 ? '' : 'none';
+  for (var i = 0; i < rows.length; i++) {
+    if (!/\bby\d\b/.test(rows[i].className)) continue;
+    var on = (' ' + rows[i].className + ' ').indexOf(' by' + ddl.value + ' ') >= 0, radio = rows[i].querySelector('input[type=radio]');
+    rows[i].style.display = on ? '' : 'none';
+    if (!on && radio) radio.checked = true; // a hidden row's choice goes back to All
+  }
 }
 function GroupChanged(ddl) {
   ApplyGroup();
@@ -51,8 +55,10 @@ function callServer(arg) {
   window.__theFormPostData = ''; window.__theFormPostCollection = []; WebForm_InitCallback();
   (window.CallServer1 || window.CallServer)(arg, '');
 }
-function PickerSearch(input) {
-  var p = pickerOf(input), query = p.getAttribute('data-query');
+// A picker with data-ajax asks the server for its query on every search, as the answer may change.
+function PickerSearch(input, query) {
+  var p = pickerOf(input);
+  query = query || p.getAttribute('data-query');
   activePicker = p;
   if (!query) { callServer(p.getAttribute('data-ajax')); return; }
   var x = new XMLHttpRequest();
@@ -86,7 +92,7 @@ function PickerDone(button) {
 }
 function ReceiveServerData(result) {
   var i = result.indexOf('~'), kind = result.substring(0, i), value = result.substring(i + 1);
-  if (kind == 'AjaxQuery') { activePicker.setAttribute('data-query', value); PickerSearch(activePicker.querySelector('input')); return; }
+  if (kind == 'AjaxQuery') { if (value) PickerSearch(activePicker.querySelector('input'), value); else Validate(3); return; }
   byId(activePicker.getAttribute('data-hidden-' + kind) || activePicker.getAttribute('data-hidden')).value = value;
 }
 function ReceiveSvrData(result) { ReceiveServerData(result); }
