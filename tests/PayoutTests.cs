@@ -38,7 +38,7 @@ public class PayoutTests
         var site = Show(new Dictionary<string, string>());
         Assert.Equal(new[] { "CL0001 40,000.00", "CL0002 25,000.00", "CL0003 5,000.00" }, Payables(site));
         Assert.Equal(2, Payables(Show(new Dictionary<string, string> { { "txtAmntGreaterThan", "10000" } })).Length);
-        Assert.Contains("alert('No Record Found !!')", Show(new Dictionary<string, string> { { "txtAmntGreaterThan", "90000" } }).Html);
+        Assert.Contains("alert('No Record Found !!');", Show(new Dictionary<string, string> { { "txtAmntGreaterThan", "90000" } }).Html);
         var page = site.Html;
         foreach (var format in new[] { "E", "P" })
         {

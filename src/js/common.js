@@ -102,4 +102,7 @@ window.addEventListener('DOMContentLoaded', function () {
     pickers[i].innerHTML = '<input type="text" onkeyup="PickerSearch(this)" /> <select multiple="multiple" size="4"></select> '
       + '<input type="button" value="Done" onclick="PickerDone(this)" /> <span class="picked"></span>';
   ApplyGroup();
+  // An export list goes back to Select once its postback is sent, as the download leaves the page unchanged.
+  var post = window.__doPostBack;
+  if (post) window.__doPostBack = function (target, argument) { post(target, argument); if (/Export$/.test(target)) byId(target).selectedIndex = 0; };
 });

@@ -487,7 +487,7 @@ public partial class management_GeneratePayout : System.Web.UI.Page, System.Web.
         else
         {
             ScriptManager.RegisterStartupScript(this, GetType(), "Filter", "Filter();", true);
-            ScriptManager.RegisterStartupScript(this, this.GetType(), "JScript5", "alert('No Record Found !!')", true);
+            ScriptManager.RegisterStartupScript(this, this.GetType(), "JScript5", "alert('No Record Found !!');", true);
         }
     }
     private void gridbind(DataTable dt)
