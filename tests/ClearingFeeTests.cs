@@ -36,6 +36,7 @@ public class ClearingFeeTests
             string text = format == "1" ? Tool.Run("pdftotext", "-layout " + file + " -") : format == "2" ? Tool.XlsText(file) : Encoding.UTF8.GetString(site.Bytes);
             Assert.Contains("Nifty Futures", text);
             Assert.Contains("31 Mar 2026", text);
+            Assert.Contains("Standard Fees", text);
         }
         Assert.Equal("ClearingFee.csv", site.FileName);
     }

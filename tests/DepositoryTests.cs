@@ -87,7 +87,7 @@ public class DepositoryTests
             string file = Path.Combine(Path.GetTempPath(), site.FileName);
             File.WriteAllBytes(file, site.Bytes);
             string text = to == "E" ? Tool.XlsText(file) : Tool.Run("pdftotext", file + " -");
-            foreach (var expected in new[] { "Sunrise Securities Ltd[2]", "DP Instruction Slip Entry Detail", "Client Name[ID].", "INE009A01021", "End Of Report" })
+            foreach (var expected in new[] { "Sunrise Securities Ltd[2]", "DP Instruction Slip Entry Detail", "Client Name[ID].", "INE009A01021", "09 Dec 2026", "End Of Report" })
                 Assert.Contains(expected, text);
             Assert.DoesNotContain("Bina", text);
         }

@@ -58,9 +58,11 @@ public class ExcelFile
         PdfDocument document = new PdfDocument();
         document.Info.Title = title;
         XGraphics g = null;
-        double y = 1000, width = (842 - 60) / Math.Max(1, table.Columns.Count);
+        List<string[]> lines = Lines(table, header, footer);
+        double y = 1000, usable = 0;
+        double[] widths = null;
         XFont font = new XFont("DejaVu Sans", 7);
-        foreach (string[] line in Lines(table, header, footer))
+        foreach (string[] line in lines)
         {
             if (y > 550)
             {
@@ -68,10 +70,19 @@ public class ExcelFile
                 page.Orientation = PdfSharp.PageOrientation.Landscape;
                 g = XGraphics.FromPdfPage(page);
                 y = 40;
+                if (widths == null)
+                {
+                    // Each column is as wide as its widest text; the font shrinks until all columns fit across the page.
+                    usable = page.Width.Point - 60;
+                    widths = Enumerable.Range(0, table.Columns.Count).Select(c => lines.Where(l => l.Length == table.Columns.Count).Max(l => g.MeasureString(l[c], font).Width) + 4).ToArray();
+                    double scale = Math.Min(1, usable / widths.Sum());
+                    widths = widths.Select(w => w * scale).ToArray();
+                    font = new XFont("DejaVu Sans", 7 * scale);
+                }
             }
-            double cell = line.Length == 1 ? 842 - 60 : width;
-            for (int c = 0; c < line.Length; c++)
-                g.DrawString(line[c], font, XBrushes.Black, new XRect(30 + c * cell, y, cell - 3, 12), XStringFormats.TopLeft);
+            double x = 30;
+            for (int c = 0; c < line.Length; x += widths[c++])
+                g.DrawString(line[c], font, XBrushes.Black, new XRect(x, y, line.Length == 1 ? usable : widths[c], 12), XStringFormats.TopLeft);
             y += 12;
         }
         MemoryStream stream = new MemoryStream();

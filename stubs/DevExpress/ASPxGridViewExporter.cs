@@ -85,7 +85,8 @@ namespace DevExpress.Web.ASPxGridView.Export
             var document = new PdfDocument();
             XGraphics g = null;
             var lines = Lines(t);
-            double y = 1000, width = 0;
+            double y = 1000, size = 8;
+            double[] widths = null;
             foreach (var line in lines)
             {
                 if (y > 550)
@@ -93,11 +94,20 @@ namespace DevExpress.Web.ASPxGridView.Export
                     var page = document.AddPage();
                     page.Orientation = PdfSharp.PageOrientation.Landscape;
                     g = XGraphics.FromPdfPage(page);
-                    width = (page.Width.Point - 60) / Math.Max(1, line.Length);
                     y = 40;
+                    if (widths == null)
+                    {
+                        // Each column as wide as its widest text in bold; the font shrinks until all columns fit on the page.
+                        var bold = new XFont("DejaVu Sans", size, XFontStyleEx.Bold);
+                        widths = lines[0].Select((_, c) => lines.Max(l => g.MeasureString(l[c], bold).Width) + 4).ToArray();
+                        double scale = Math.Min(1, (page.Width.Point - 60) / widths.Sum());
+                        widths = widths.Select(w => w * scale).ToArray();
+                        size *= scale;
+                    }
                 }
-                var font = new XFont("DejaVu Sans", 8, line == lines[0] ? XFontStyleEx.Bold : XFontStyleEx.Regular);
-                for (int c = 0; c < line.Length; c++) g.DrawString(line[c], font, XBrushes.Black, new XRect(30 + c * width, y, width - 4, 14), XStringFormats.TopLeft);
+                var font = new XFont("DejaVu Sans", size, line == lines[0] ? XFontStyleEx.Bold : XFontStyleEx.Regular);
+                double x = 30;
+                for (int c = 0; c < line.Length; x += widths[c++]) g.DrawString(line[c], font, XBrushes.Black, new XRect(x, y, widths[c], 14), XStringFormats.TopLeft);
                 y += 14;
             }
             var stream = new MemoryStream();
