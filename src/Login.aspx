@@ -17,8 +17,8 @@
         <li><a href="management/cdslIssur.aspx">CDSL issuers</a></li>
         <li><a href="management/cdslDPPrice.aspx">Import CDSL DP price</a></li>
         <li><a href="management/AuthorizeExcessMarginRefund.aspx">Authorize excess margin refund</a></li>
-        <li><a href="management/CfSettingsMain.aspx?cfid=1&amp;clientid=CL0001&amp;clientname=Amit%20Kumar%20Sharma&amp;ClientType=Client&amp;Addurl=Edit">CF settings of Amit Kumar Sharma</a>,
-          <a href="management/CfSettingsMain.aspx?cfid=0&amp;clientid=CL0002&amp;clientname=Bina%20Roy&amp;ClientType=Client&amp;Addurl=ADD">new CF setting for Bina Roy</a></li>
+        <li><a href="management/CfSettingsMain.aspx?cfid=1&amp;clientid=CL0001&amp;clientname=Amit%20Kumar%20Sharma&amp;ClientType=Client&amp;Addurl=Edit" onclick="return editwin.open(this.href)">CF settings of Amit Kumar Sharma</a>,
+          <a href="management/CfSettingsMain.aspx?cfid=0&amp;clientid=CL0002&amp;clientname=Bina%20Roy&amp;ClientType=Client&amp;Addurl=ADD" onclick="return editwin.open(this.href)">new CF setting for Bina Roy</a></li>
         <li><a href="management/DPSlipsQBRExortToExcelFrame.aspx?dp=12034500&amp;slipno=S1001&amp;segment=3&amp;ExportTo=E&amp;sliptype=Offline">DP slip S1001 to Excel</a>,
           <a href="management/DPSlipsQBRExortToExcelFrame.aspx?dp=12034500&amp;slipno=S1001&amp;segment=3&amp;ExportTo=P&amp;sliptype=Offline">to PDF</a></li>
         <li><a href="management/Export_Trades.aspx">Export trades</a></li>
@@ -26,6 +26,14 @@
         <li><a href="management/ImportCTT_BSECOMM.aspx">Import BSE commodity CTT</a></li>
         <li><a href="management/frmImportNsdlTransactions.aspx">Import NSDL transactions</a></li>
       </ul>
+      <%-- CF settings open in a frame window kept as editwin, as their callers in the larger program open them. --%>
+      <iframe id="editFrame" style="display:none; width:100%; height:500px"></iframe>
+      <script type="text/javascript">
+        var editwin = {
+          open: function (url) { var f = document.getElementById('editFrame'); f.src = url; f.style.display = ''; return false; },
+          close: function () { var f = document.getElementById('editFrame'); f.src = 'about:blank'; f.style.display = 'none'; }
+        };
+      </script>
     </asp:PlaceHolder>
   </form>
 </body>
