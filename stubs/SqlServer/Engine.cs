@@ -453,10 +453,7 @@ class Engine
                 string p = t[i].Text;
                 List<Token> def = null;
                 bool output = false;
-                int typeEnd = ++i;
-                while (!(t[typeEnd].IsP("=") || t[typeEnd].IsP(",") || t[typeEnd].Is("as") || t[typeEnd].Is("output") || t[typeEnd].Is("out")))
-                    typeEnd = t[typeEnd].IsP("(") ? Close(t, typeEnd) + 1 : typeEnd + 1;
-                string type = Join(t.GetRange(i, typeEnd - i));
+                string type = Join(t.GetRange(++i, t[i + 1].IsP("(") ? Close(t, i + 1) - i + 1 : 1));
                 while (!(t[i].IsP(",") || t[i].Is("as")))
                 {
                     if (t[i].IsP("(")) i = Close(t, i);
