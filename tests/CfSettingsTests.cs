@@ -37,6 +37,8 @@ public class CfSettingsTests
         Assert.Contains("alert('Please Add CF-Settings Detail !!!')", site.Html);
         string id = site.Fields()["hddncfid"];
         Assert.Equal("CL0004", Scalar("select ScripMain_CID from Config_ScripMain where ScripMain_ID = " + id));
+        site.Post(new Dictionary<string, string> { { "txtcommdecimal", "3" }, { "btnSave", "Save" } });
+        Assert.Equal(1L, Scalar("select count(*) from Config_ScripMain where ScripMain_CID = 'CL0004' and ScripMain_Decimal = 3"));
         site.Get(New.Replace("cfid=0", "cfid=" + id));
         site.Post(new Dictionary<string, string> { { "txtcommdecimal", "4" }, { "btnSave", "Save" } });
         Assert.Contains("alert('Updated Successfully !!')", site.Html);

@@ -45,6 +45,7 @@ public class DepositoryTests
         Assert.Equal(0L, Scalar("select count(*) from Trans_DPPrice where DPPrice_Price = 2400"));
         Import(site, "cdslDPPrice.aspx", "OFDSelectFile", "bad.txt", "price list\nINE002A01018\n", save);
         Assert.Contains("Error importing. Please try again", site.Text);
+        Assert.Empty(Directory.GetFiles("../../src/Upload"));
     }
 
     [Fact]
@@ -56,6 +57,9 @@ public class DepositoryTests
         Assert.Equal(205.75, Scalar("select sum(CTT_Amount) from Trans_CTT_BSECOMM where CTT_CompanyID = 'COM001' and CTT_SegmentID = 2"));
         Import(site, "ImportCTT_BSECOMM.aspx", "MarketStatsSelectFile", "empty.csv", "", new Dictionary<string, string> { { "BtnSave", "Import" } });
         Assert.Contains("alert('Selected File Cannot Be Blank!')", site.Html);
+        Import(site, "ImportCTT_BSECOMM.aspx", "MarketStatsSelectFile", "bad.csv", "TradeDate,ClientCode,CTTAmount\n2026-12-10,A001,abc\n", new Dictionary<string, string> { { "BtnSave", "Import" } });
+        Assert.Contains("alert(\"Error converting data type varchar to numeric.", site.Html);
+        Assert.Empty(Directory.GetFiles("../../src/Upload"));
         Assert.Equal(2L, Scalar("select count(*) from Trans_CTT_BSECOMM"));
     }
 

@@ -17,8 +17,8 @@ public partial class management_AuthorizeExcessMarginRefund : System.Web.UI.Page
     #region Page Events
     protected void Page_Load(object sender, EventArgs e)
     {
-        // A missing session only queues the client-side SignOff script; the rest of the page
-        // lifecycle still runs.
+        // A missing session only queues the client-side SignOff script; the handlers that read
+        // the session then do nothing.
         if (System.Web.HttpContext.Current.Session["userid"] == null)
         {
             this.Page.ClientScript.RegisterStartupScript(this.GetType(), "SighOff", "<script>SignOff();</script>");
@@ -227,6 +227,7 @@ public partial class management_AuthorizeExcessMarginRefund : System.Web.UI.Page
     }
     protected void btnshow_Click(object sender, EventArgs e)
     {
+        if (Session["userid"] == null) return;
         procedure();
         ds = (DataSet)ViewState["dataset"];
         // FnGenerate(2) shows the result area when there are rows; FnGenerate(1) handles an empty
@@ -264,7 +265,7 @@ public partial class management_AuthorizeExcessMarginRefund : System.Web.UI.Page
             // ChangeRowColor can find them.
             rowid = "row" + (e.Row.RowIndex);
             e.Row.Attributes.Add("id", "row" + (e.Row.RowIndex));
-            e.Row.Attributes.Add("onclick", "ChangeRowColor('" + rowid + "','" + grdAuthorized.Rows.Count + "')");
+            e.Row.Attributes.Add("onclick", "ChangeRowColor('" + rowid + "','" + ((DataSet)ViewState["dataset"]).Tables[0].Rows.Count + "')");
 
         }
     }
@@ -298,6 +299,7 @@ public partial class management_AuthorizeExcessMarginRefund : System.Web.UI.Page
     /// </summary>
     private void Process()
     {
+        if (Session["userid"] == null) return;
         int retval = 0;
         System.Data.DataTable dt = new System.Data.DataTable();
         dt.Columns.Add(new System.Data.DataColumn("ReleaseId", typeof(string)));
@@ -324,21 +326,23 @@ public partial class management_AuthorizeExcessMarginRefund : System.Web.UI.Page
         String xmlData = oconverter.ConvertDataTableToXML(dt);
 
         String strConn = ConfigurationManager.AppSettings["DBConnectionDefault"];
-        SqlConnection cn = new SqlConnection(strConn);
-        cn.Open();
+        using (SqlConnection cn = new SqlConnection(strConn))
+        {
+            cn.Open();
 
-        SqlCommand cmd = new SqlCommand("Process_ExcessMarginRefundAuthorize", cn);
-        cmd.CommandType = CommandType.StoredProcedure;
-        cmd.Parameters.AddWithValue("@ExcessMarginRefundData", xmlData);
-        cmd.Parameters.AddWithValue("@Finyear", Session["LastFinYear"].ToString().Trim());
-        cmd.Parameters.AddWithValue("@CompanyID", Session["LastCompany"].ToString().Trim());
-        cmd.Parameters.AddWithValue("@Segment", Session["usersegid"].ToString().Trim());
-        cmd.Parameters.AddWithValue("@Fordate", Convert.ToDateTime(QuaterlyDate.Value));
-        cmd.Parameters.AddWithValue("@CreateUser", Session["userid"].ToString());
-        // retval is the affected-row count the procedure reports. The success alert appears only
-        // when it is above 0.
-        retval = cmd.ExecuteNonQuery();
-        cn.Close();
+            SqlCommand cmd = new SqlCommand("Process_ExcessMarginRefundAuthorize", cn);
+            cmd.CommandType = CommandType.StoredProcedure;
+            cmd.Parameters.AddWithValue("@ExcessMarginRefundData", xmlData);
+            cmd.Parameters.AddWithValue("@Finyear", Session["LastFinYear"].ToString().Trim());
+            cmd.Parameters.AddWithValue("@CompanyID", Session["LastCompany"].ToString().Trim());
+            cmd.Parameters.AddWithValue("@Segment", Session["usersegid"].ToString().Trim());
+            cmd.Parameters.AddWithValue("@Fordate", Convert.ToDateTime(QuaterlyDate.Value));
+            cmd.Parameters.AddWithValue("@CreateUser", Session["userid"].ToString());
+            // retval is the affected-row count the procedure reports. The success alert appears only
+            // when it is above 0.
+            retval = cmd.ExecuteNonQuery();
+            cn.Close();
+        }
 
         if (retval > 0)
         {
@@ -349,6 +353,7 @@ public partial class management_AuthorizeExcessMarginRefund : System.Web.UI.Page
     }
     protected void cmbExport_SelectedIndexChanged(object sender, EventArgs e)
     {
+        if (Session["userid"] == null) return;
         // Needs a prior Show in the same page state; otherwise ViewState["dataset"] is null and
         // this throws.
         ds = (DataSet)ViewState["dataset"];

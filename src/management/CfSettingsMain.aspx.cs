@@ -24,6 +24,7 @@ public partial class management_CfSettingsMain : System.Web.UI.Page
         if (System.Web.HttpContext.Current.Session["userid"] == null)
         {
             Page.ClientScript.RegisterStartupScript(this.GetType(), "SighOff", "<script>SignOff();</script>");
+            return;
         }
         if (!IsPostBack)
         {
@@ -115,43 +116,45 @@ public partial class management_CfSettingsMain : System.Web.UI.Page
     private void insert()
     {
             String ConnectionString = ConfigurationSettings.AppSettings["DBConnectionDefault"];
-        SqlConnection Conn = new SqlConnection(ConnectionString);
-        Conn.Open();
-        SqlCommand cmd = new SqlCommand("[Insert_CFSettingsMainInsert]", Conn);
+        using (SqlConnection Conn = new SqlConnection(ConnectionString))
+        {
+            Conn.Open();
+            SqlCommand cmd = new SqlCommand("[Insert_CFSettingsMainInsert]", Conn);
         
-        cmd.CommandType = CommandType.StoredProcedure;
-        cmd.Parameters.AddWithValue("@CFSettings_contactid", Request.QueryString["clientid"].ToString());
+            cmd.CommandType = CommandType.StoredProcedure;
+            cmd.Parameters.AddWithValue("@CFSettings_contactid", Request.QueryString["clientid"].ToString());
 
-        cmd.Parameters.AddWithValue("@CFSettings_CompanyID", Session["LastCompany"].ToString());
-        cmd.Parameters.AddWithValue("@CFSettings_Segment", Convert.ToInt32(Session["usersegid"].ToString()));
-        cmd.Parameters.AddWithValue("@CFSettings_Mode", ddlMode.SelectedItem.Value.ToString());
-        cmd.Parameters.AddWithValue("@CFSettings_PositionType", ddlpositiontype.SelectedItem.Value.ToString());
-        cmd.Parameters.AddWithValue("@CFSettings_DateFrom", Convert.ToDateTime(Dateedit.Value));
-        cmd.Parameters.AddWithValue("@CFSettings_CreateUser", Session["userid"].ToString());
-        cmd.Parameters.AddWithValue("@CFSettings_ClientType", Request.QueryString["ClientType"].ToString());
-        cmd.Parameters.AddWithValue("@CFSettings_Decimals", txtcommdecimal.Text.ToString());
-        cmd.Parameters.AddWithValue("@CFSettings_RoundPattern", ddlcomroundpattern.SelectedItem.Value.ToString());
-        cmd.Parameters.AddWithValue("@CFSettings_PriceBasis", ddlChangeOn.SelectedItem.Value.ToString());
-        cmd.Parameters.AddWithValue("@CFSettings_MTM", ddlmtmGenerate.SelectedItem.Value.ToString());
-        if (ChkPostCharges.Checked) 
-        {
-            cmd.Parameters.AddWithValue("@ScripMain_PostCharges", "1");                
+            cmd.Parameters.AddWithValue("@CFSettings_CompanyID", Session["LastCompany"].ToString());
+            cmd.Parameters.AddWithValue("@CFSettings_Segment", Convert.ToInt32(Session["usersegid"].ToString()));
+            cmd.Parameters.AddWithValue("@CFSettings_Mode", ddlMode.SelectedItem.Value.ToString());
+            cmd.Parameters.AddWithValue("@CFSettings_PositionType", ddlpositiontype.SelectedItem.Value.ToString());
+            cmd.Parameters.AddWithValue("@CFSettings_DateFrom", Convert.ToDateTime(Dateedit.Value));
+            cmd.Parameters.AddWithValue("@CFSettings_CreateUser", Session["userid"].ToString());
+            cmd.Parameters.AddWithValue("@CFSettings_ClientType", Request.QueryString["ClientType"].ToString());
+            cmd.Parameters.AddWithValue("@CFSettings_Decimals", txtcommdecimal.Text.ToString());
+            cmd.Parameters.AddWithValue("@CFSettings_RoundPattern", ddlcomroundpattern.SelectedItem.Value.ToString());
+            cmd.Parameters.AddWithValue("@CFSettings_PriceBasis", ddlChangeOn.SelectedItem.Value.ToString());
+            cmd.Parameters.AddWithValue("@CFSettings_MTM", ddlmtmGenerate.SelectedItem.Value.ToString());
+            if (ChkPostCharges.Checked) 
+            {
+                cmd.Parameters.AddWithValue("@ScripMain_PostCharges", "1");                
+            }
+            else
+            {
+                cmd.Parameters.AddWithValue("@ScripMain_PostCharges", "2");
+            }
+            SqlParameter ResultId = new SqlParameter("@ResultId", SqlDbType.VarChar, 500);
+
+            ResultId.Direction = ParameterDirection.Output;
+
+            cmd.Parameters.Add(ResultId);
+            cmd.CommandTimeout = 0;
+            cmd.ExecuteNonQuery();
+            hddncfid.Value = ResultId.Value.ToString();
         }
-        else
-        {
-            cmd.Parameters.AddWithValue("@ScripMain_PostCharges", "2");
-        }
-        SqlParameter ResultId = new SqlParameter("@ResultId", SqlDbType.VarChar, 500);
-
-        ResultId.Direction = ParameterDirection.Output;
-
-        cmd.Parameters.Add(ResultId);
-        cmd.CommandTimeout = 0;
-        cmd.ExecuteNonQuery();
-        hddncfid.Value = ResultId.Value.ToString();
         Page.ClientScript.RegisterStartupScript(this.GetType(), "js", "<script>alert('Please Add CF-Settings Detail !!!')</script>");
     }
-    private void update()
+    private void update(string cfid)
     {
         String UpdateFields;
         
@@ -174,12 +177,13 @@ public partial class management_CfSettingsMain : System.Web.UI.Page
             UpdateFields += ",ScripMain_PostCharges='2'";
         }
 
-        oDBEngine.SetFieldValue("[Config_ScripMain]", UpdateFields, "ScripMain_ID='" + SqlText(Request.QueryString["cfid"].ToString()) + "'");
-        hddncfid.Value = Request.QueryString["cfid"].ToString();
+        oDBEngine.SetFieldValue("[Config_ScripMain]", UpdateFields, "ScripMain_ID='" + SqlText(cfid) + "'");
+        hddncfid.Value = cfid;
         Page.ClientScript.RegisterStartupScript(this.GetType(), "js", "<script>alert('Updated Successfully !!')</script>");
     }
     protected void btnSave_Click(object sender, EventArgs e)
     {
+        if (Session["userid"] == null) return;
         if (Request.QueryString["Addurl"].ToString().Trim() == "ADD")
         {
             string[,] AutoId = new string[0, 0];
@@ -194,7 +198,7 @@ public partial class management_CfSettingsMain : System.Web.UI.Page
 
             if (AutoId[0, 0] != "n")
             {
-                update();
+                update(AutoId[0, 0]);
             }
             else
             {
@@ -203,7 +207,7 @@ public partial class management_CfSettingsMain : System.Web.UI.Page
         }
         else if (Request.QueryString["Addurl"].ToString().Trim() == "Edit")
         {
-            update();
+            update(Request.QueryString["cfid"].ToString());
         }
     }
     protected void btnCancel_Click(object sender, EventArgs e)
@@ -212,6 +216,7 @@ public partial class management_CfSettingsMain : System.Web.UI.Page
     }
     protected void CFDetailGrid_CustomCallback(object sender, DevExpress.Web.ASPxGridView.ASPxGridViewCustomCallbackEventArgs e)
     {
+        if (Session["userid"] == null) return;
         string[,] AutoId = new string[0, 0];
         if (Request.QueryString["ClientType"].ToString().Trim() == "Group")
         {
@@ -235,13 +240,15 @@ public partial class management_CfSettingsMain : System.Web.UI.Page
     {
         String strAutoNumber = e.Keys[0].ToString();
         String ConnectionString = ConfigurationSettings.AppSettings["DBConnectionDefault"];
-        SqlConnection Conn = new SqlConnection(ConnectionString);
-        Conn.Open();
-        SqlCommand cmd = new SqlCommand("[Delete_CFSettings]", Conn);
-        cmd.CommandType = CommandType.StoredProcedure;
-        cmd.Parameters.AddWithValue("@CFMain_ID", strAutoNumber);
-            cmd.Parameters.AddWithValue("@Mode","Detail");
-        cmd.ExecuteNonQuery();
+        using (SqlConnection Conn = new SqlConnection(ConnectionString))
+        {
+            Conn.Open();
+            SqlCommand cmd = new SqlCommand("[Delete_CFSettings]", Conn);
+            cmd.CommandType = CommandType.StoredProcedure;
+            cmd.Parameters.AddWithValue("@CFMain_ID", strAutoNumber);
+                cmd.Parameters.AddWithValue("@Mode","Detail");
+            cmd.ExecuteNonQuery();
+        }
         CFDetailGrid.DataBind();
 
         // Cancel row deleting operation.

@@ -25,12 +25,8 @@ namespace ASP {
         /// </summary>
         protected void Page_PreInit(object sender, EventArgs e)
         {
-            // Page access is checked only on the first request, not on postbacks.
-            if (!IsPostBack)
-            {
            string Getpaghh =  Context.Request.Url.ToString();
            oDBEngine.Call_CheckPageaccessebility(Getpaghh);    	
-            }
            
             
         }

@@ -26,6 +26,7 @@ public partial class management_Export_Trades : System.Web.UI.Page, System.Web.U
         if (HttpContext.Current.Session["userid"] == null)
         {
             Page.ClientScript.RegisterStartupScript(GetType(), "SighOff", "<script>SignOff();</script>");
+            return;
         }
         Page.ClientScript.RegisterStartupScript(GetType(), "heightL", "<script>height();</script>");
         string expdt = Session["StartdateFundsPayindate"].ToString();
@@ -129,6 +130,7 @@ public partial class management_Export_Trades : System.Web.UI.Page, System.Web.U
 
     void ICallbackEventHandler.RaiseCallbackEvent(string eventArgument)
     {
+        if (Session["userid"] == null) return;
         #region AjaxCall
         string whichcall = eventArgument.ToString();
         if (whichcall == "CallAjax-Client" || whichcall == "CallAjax-Branch" || whichcall == "CallAjax-Group")
@@ -354,6 +356,7 @@ public partial class management_Export_Trades : System.Web.UI.Page, System.Web.U
     }
     protected void btnExport_Click(object sender, EventArgs e)
     {
+        if (Session["userid"] == null) return;
         oGenCsvExport = new GenericCsvExport();
         string ReturnPath = null;
         string FileName = null;

@@ -20,11 +20,8 @@ public partial class management_GeneratePayout : System.Web.UI.Page, System.Web.
     #region Page Post -event(s)
     protected void Page_PreInit(object sender, EventArgs e)
     {
-        if (!Page.IsPostBack)
-        {
-            string url = HttpContext.Current.Request.Url.ToString();
-            oDBEngine.Call_CheckPageaccessebility(url);
-        }
+        string url = HttpContext.Current.Request.Url.ToString();
+        oDBEngine.Call_CheckPageaccessebility(url);
     }
     #endregion
 
@@ -39,6 +36,7 @@ public partial class management_GeneratePayout : System.Web.UI.Page, System.Web.
         if (HttpContext.Current.Session["userid"] == null)
         {
             Page.ClientScript.RegisterStartupScript(this.GetType(), "SighOff", "<script>SignOff();</script>");
+            return;
         }
       
             Page.ClientScript.RegisterStartupScript(GetType(), "JScript", "<script language='javascript'>Page_Load();</script>");
@@ -81,10 +79,10 @@ public partial class management_GeneratePayout : System.Web.UI.Page, System.Web.
     #endregion
 
     #region Clients CallBack Method
-    private static string Client;
-    private static string SubClients = "";
-    private static string Branch;
-    private static string Group;
+    private string Client;
+    private string SubClients = "";
+    private string Branch;
+    private string Group;
     private string[] idlist;
     private string data;
     private int pageindex;
@@ -280,7 +278,7 @@ public partial class management_GeneratePayout : System.Web.UI.Page, System.Web.
         #region Branch Wise
         if (GroupBy == "BRANCH")
         {
-            if (GroupByID != "" && strReturn != string.Empty)
+            if (GroupByID != "" && strReturn == string.Empty)
             {
                 if (GroupByID.Split(':')[0] == "Error")
                 {
@@ -292,7 +290,7 @@ public partial class management_GeneratePayout : System.Web.UI.Page, System.Web.
         #region Group Wise
         else if (GroupBy == "GROUP")
         {
-            if (GroupByID != "" && strReturn != string.Empty)
+            if (GroupByID != "" && strReturn == string.Empty)
             {
                 if (GroupByID.Split(':')[0] == "Error")
                 {
@@ -304,7 +302,7 @@ public partial class management_GeneratePayout : System.Web.UI.Page, System.Web.
         #region Client Wise
         else
         {
-            if (GroupByID != "" && strReturn != string.Empty)
+            if (GroupByID != "" && strReturn == string.Empty)
             {
                 if (GroupByID.Split(':')[0] == "Error")
                 {
@@ -473,11 +471,16 @@ public partial class management_GeneratePayout : System.Web.UI.Page, System.Web.
             string[] values = { Company, FinYear, MainAc, SubLedgerType, DateFor, GroupBy, GroupByType, GroupByID, txtAmntGreaterThan.Text, Session["UserSegId"].ToString() };
             ViewState["bill"] = SQLProcedures.SelectProcedureArrDS("GeneratePayoutVoucher", procemails, types, values);
         }
+        else
+        {
+            ViewState["bill"] = null;
+        }
         return null;
     }
     #endregion
     protected void btn_show_Click(object sender, EventArgs e)
     {
+        if (Session["userid"] == null) return;
         procedure();
         ds = (DataSet)ViewState["bill"];
         if (ds != null && ds.Tables.Count > 0 && ds.Tables[0].Rows.Count > 0)
@@ -583,6 +586,7 @@ public partial class management_GeneratePayout : System.Web.UI.Page, System.Web.
     }
     protected void btnGenerate_Click(object sender, EventArgs e)
     {
+        if (Session["userid"] == null) return;
         int m = 0;
         DataTable dtb = new DataTable();
         dtb.Columns.Add(new DataColumn("CashReportID", typeof(System.Int32)));
@@ -704,6 +708,7 @@ public partial class management_GeneratePayout : System.Web.UI.Page, System.Web.
     }
     protected void ddlExport_SelectedIndexChanged(object sender, EventArgs e)
     {
+        if (Session["userid"] == null) return;
         DataTable dt = oDBEngine.GetDataTable("tbl_master_company", "cmp_Name", " cmp_internalId='" + Session["LastCompany"].ToString() + "'");
         DataTable dtexcel = new DataTable();
         dtexcel.Columns.Add(new System.Data.DataColumn("Header", typeof(System.String)));

@@ -30,26 +30,23 @@ public partial class management_ImportCTT_BSECOMM : System.Web.UI.Page
     string date;
     string isin;
     string settlementId;
-    static string path;
-    static string path1;
-    static string FileName;
-    static string s;
-    static string pathHolding;
-    static string pathRemat;
-    static string time;
-    static string cannotParse;
+    string path;
+    string path1;
+    string FileName;
+    string s;
+    string pathHolding;
+    string pathRemat;
+    string time;
+    string cannotParse;
 
 
     protected void Page_PreInit(object sender, EventArgs e)
     {
-        if (!IsPostBack)
-        {
-            string currenturl = HttpContext.Current.Request.Url.ToString();
+        string currenturl = HttpContext.Current.Request.Url.ToString();
 
-            // Check PageAccessebility
-            oDBEngine.Call_CheckPageaccessebility(currenturl);
+        // Check PageAccessebility
+        oDBEngine.Call_CheckPageaccessebility(currenturl);
 
-        }
     }
 
     protected void Page_Load(object sender, EventArgs e)
@@ -73,6 +70,7 @@ public partial class management_ImportCTT_BSECOMM : System.Web.UI.Page
 
     protected void BtnSave_Click(object sender, EventArgs e)
     {
+        string filepath2 = null;
         try
         {
             if (MarketStatsSelectFile.FileContent.Length != 0)
@@ -90,13 +88,13 @@ public partial class management_ImportCTT_BSECOMM : System.Web.UI.Page
                  FileName = System.IO.Path.GetFileName(FilePath);
                 hdfname.Value = FileName;
 
-                string filepath2 = Server.MapPath(System.Configuration.ConfigurationManager.AppSettings["SaveCSV"].ToString() + FileName);
+                filepath2 = Server.MapPath(System.Configuration.ConfigurationManager.AppSettings["SaveCSV"].ToString() + Guid.NewGuid().ToString("N"));
 
                 MarketStatsSelectFile.PostedFile.SaveAs(filepath2);
 
                 System.IO.FileInfo file1 = new System.IO.FileInfo(filepath2);
 
-                path = System.IO.Path.Combine(System.Configuration.ConfigurationManager.AppSettings["SaveCSVsql"], FileName);
+                path = System.IO.Path.Combine(System.Configuration.ConfigurationManager.AppSettings["SaveCSVsql"], System.IO.Path.GetFileName(filepath2));
 
                 FIICXCSV = new System.IO.FileInfo(filepath2);
                 System.IO.File.Copy(filepath2, path, true);
@@ -123,14 +121,6 @@ public partial class management_ImportCTT_BSECOMM : System.Web.UI.Page
 
                 SQLProcedures.SelectProcedureArr("[Import_CTT_BSECOMM]", InputName, InputType, InputValue);
 
-                if (System.IO.File.Exists(filepath2))
-                {
-                    System.IO.File.Delete(filepath2);
-                }
-                if (System.IO.File.Exists(path))
-                {
-                    System.IO.File.Delete(path);
-                }
                 Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('CTT File Imported Successfully!');</script>");
             }
             else
@@ -138,8 +128,20 @@ public partial class management_ImportCTT_BSECOMM : System.Web.UI.Page
                 Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert('Selected File Cannot Be Blank!');</script>");
             }
         }
-        catch
+        catch (Exception ex)
         {
+            Page.ClientScript.RegisterStartupScript(this.GetType(), "PageScript", "<script language='javascript'>alert(" + HttpUtility.JavaScriptStringEncode(ex.Message, true) + ");</script>");
+        }
+        finally
+        {
+            if (System.IO.File.Exists(filepath2))
+            {
+                System.IO.File.Delete(filepath2);
+            }
+            if (System.IO.File.Exists(path))
+            {
+                System.IO.File.Delete(path);
+            }
         }
     }
 

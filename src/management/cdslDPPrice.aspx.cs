@@ -20,12 +20,9 @@ public partial class management_cdslDPPrice : System.Web.UI.Page
 
     protected void Page_PreInit(object sender, EventArgs e)
     {
-        if (!IsPostBack)
-        {
-            string currenturl = HttpContext.Current.Request.Url.ToString();
-            // Check PageAccessebility
-            oDBEngine.Call_CheckPageaccessebility(currenturl);
-        }
+        string currenturl = HttpContext.Current.Request.Url.ToString();
+        // Check PageAccessebility
+        oDBEngine.Call_CheckPageaccessebility(currenturl);
     }
 
     protected void Page_Load(object sender, EventArgs e)
@@ -40,19 +37,20 @@ public partial class management_cdslDPPrice : System.Web.UI.Page
 
     protected void BtnSave_Click(object sender, EventArgs e)
     {
+        string PathSave11 = null, PathSaveToDB = null;
         try
         {
             System.IO.Path.GetFullPath(OFDSelectFile.PostedFile.FileName);
             string FileName = System.IO.Path.GetFileName(OFDSelectFile.PostedFile.FileName);
             string FileContnt;
-            string SaveCsvfilePath = System.IO.Path.Combine(System.Configuration.ConfigurationManager.AppSettings["SaveCSV"], FileName);
+            string SaveCsvfilePath = System.IO.Path.Combine(System.Configuration.ConfigurationManager.AppSettings["SaveCSV"], Guid.NewGuid().ToString("N"));
            
-            string PathSave11 = Server.MapPath(SaveCsvfilePath);
+            PathSave11 = Server.MapPath(SaveCsvfilePath);
             OFDSelectFile.SaveAs(PathSave11);
 
 
             FileInfo FIINDXCSV = new FileInfo(PathSave11);
-            String PathSaveToDB = System.IO.Path.Combine(System.Configuration.ConfigurationManager.AppSettings["SaveCSVsql"], FileName);
+            PathSaveToDB = System.IO.Path.Combine(System.Configuration.ConfigurationManager.AppSettings["SaveCSVsql"], Path.GetFileName(PathSave11));
             PathSaveToDB = System.IO.Path.ChangeExtension(PathSaveToDB, ".csv");
 
                 string billDate="";
@@ -102,7 +100,14 @@ public partial class management_cdslDPPrice : System.Web.UI.Page
                 importstatus.Text = "File " + FileName + " Successfully Updated";
             }
                 }
-
+        }
+        catch (Exception ex)
+        {
+            importstatus.Text = ex.Message.ToString() + "<br>";
+            importstatus.Text += "Error importing. Please try again";
+        }
+        finally
+        {
             if (System.IO.File.Exists(PathSaveToDB))
             {
                 System.IO.File.Delete(PathSaveToDB);
@@ -111,11 +116,6 @@ public partial class management_cdslDPPrice : System.Web.UI.Page
             {
                 File.Delete(PathSave11);
             }
-        }
-        catch (Exception ex)
-        {
-            importstatus.Text = ex.Message.ToString() + "<br>";
-            importstatus.Text += "Error importing. Please try again";
         }
     }
 

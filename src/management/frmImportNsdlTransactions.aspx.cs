@@ -29,11 +29,8 @@ public partial class management_frmImportNsdlTransactions : System.Web.UI.Page
 
     protected void Page_PreInit(object sender, EventArgs e)
     {
-        if (!IsPostBack)
-        {
-            String filename = HttpContext.Current.Request.Url.ToString();
-            oDBEngine.Call_CheckPageaccessebility(filename);
-        }
+        String filename = HttpContext.Current.Request.Url.ToString();
+        oDBEngine.Call_CheckPageaccessebility(filename);
     }
 
     protected void Page_Load(object sender, EventArgs e)
@@ -48,6 +45,7 @@ public partial class management_frmImportNsdlTransactions : System.Web.UI.Page
     #endregion
     protected void btnImport_Click(object sender, EventArgs e)
     {
+        if (Session["userid"] == null) return;
         if (FileUpload1.HasFile)
         {
             FilePath = System.IO.Path.GetFullPath(FileUpload1.PostedFile.FileName);
@@ -57,10 +55,9 @@ public partial class management_frmImportNsdlTransactions : System.Web.UI.Page
             // client file name don't overwrite each other.
             UploadPath = Server.MapPath(ConfigurationManager.AppSettings["SaveCSV"].ToString() + Guid.NewGuid().ToString("N"));
             FileUpload1.PostedFile.SaveAs(UploadPath);
-            // A copy under the original name is placed in SaveCSVsql. That path is what the stored
-            // procedure opens, so the folder must be reachable by the database server. An existing
-            // file with that name is overwritten.
-            path = Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], FileName);
+            // A copy under the same GUID name is placed in SaveCSVsql. That path is what the stored
+            // procedure opens, so the folder must be reachable by the database server.
+            path = Path.Combine(ConfigurationManager.AppSettings["SaveCSVsql"], Path.GetFileName(UploadPath));
             System.IO.File.Copy(UploadPath, path, true);
             uid = Session["userid"].ToString();
             cur_datetime = oDBEngine.GetDate().ToString();
@@ -112,7 +109,7 @@ public partial class management_frmImportNsdlTransactions : System.Web.UI.Page
                     else
                     {
                         lblImportStatus.Text = "";
-                        this.Page.ClientScript.RegisterStartupScript(this.GetType(), "tran", "alert('" + ds.Tables[0].Rows[0][0].ToString() + "');", true);
+                        this.Page.ClientScript.RegisterStartupScript(this.GetType(), "tran", "alert('" + HttpUtility.JavaScriptStringEncode(ds.Tables[0].Rows[0][0].ToString()) + "');", true);
                     }
                     
                 }                
