@@ -25,8 +25,8 @@ namespace ASP {
         /// </summary>
         protected void Page_PreInit(object sender, EventArgs e)
         {
-           string Getpaghh =  Context.Request.Url.ToString();
-           oDBEngine.Call_CheckPageaccessebility(Getpaghh);    	
+           string currenturl =  Context.Request.Url.ToString();
+           oDBEngine.Call_CheckPageaccessebility(currenturl);    	
            
             
         }
@@ -109,7 +109,7 @@ namespace ASP {
         }
         
         protected void ServiceTaxGrid_CustomJSProperties(object sender, DevExpress.Web.ASPxGridView.ASPxGridViewClientJSPropertiesEventArgs e) {
-            (e.Properties)["cpEND"] = "2";
+            e.Properties["cpEND"] = "2";
         }
 
         protected void ServiceTaxGrid_CommandButtonInitialize(object sender, DevExpress.Web.ASPxGridView.ASPxGridViewCommandButtonEventArgs e)

@@ -29,8 +29,8 @@ public partial class management_frmImportNsdlTransactions : System.Web.UI.Page
 
     protected void Page_PreInit(object sender, EventArgs e)
     {
-        String filename = HttpContext.Current.Request.Url.ToString();
-        oDBEngine.Call_CheckPageaccessebility(filename);
+        String currenturl = HttpContext.Current.Request.Url.ToString();
+        oDBEngine.Call_CheckPageaccessebility(currenturl);
     }
 
     protected void Page_Load(object sender, EventArgs e)

@@ -30,25 +30,25 @@ static class Program
 class TokenWriter
 {
     public readonly MemoryStream Stream = new MemoryStream();
-    public readonly BinaryWriter W;
-    public TokenWriter() { W = new BinaryWriter(Stream); }
-    public void B(int b) { W.Write((byte)b); }
-    public void U16(int v) { W.Write((ushort)v); }
-    public void BVarChar(string s) { B(s.Length); W.Write(Encoding.Unicode.GetBytes(s)); }
+    public readonly BinaryWriter Writer;
+    public TokenWriter() { Writer = new BinaryWriter(Stream); }
+    public void U8(int b) { Writer.Write((byte)b); }
+    public void U16(int v) { Writer.Write((ushort)v); }
+    public void BVarChar(string s) { U8(s.Length); Writer.Write(Encoding.Unicode.GetBytes(s)); }
     public static readonly byte[] Collation = { 0x09, 0x04, 0xD0, 0x00, 0x34 };
 
     public void Done(int token, int status, int curCmd, long count)
     {
-        B(token); U16(status); U16(curCmd); W.Write(count);
+        U8(token); U16(status); U16(curCmd); Writer.Write(count);
     }
 
     public void Error(string message)
     {
         var t = new TokenWriter();
-        t.W.Write(50000); t.B(1); t.B(16);
-        t.U16(message.Length); t.W.Write(Encoding.Unicode.GetBytes(message));
-        t.BVarChar("standin"); t.BVarChar(""); t.W.Write(1);
-        B(0xAA); U16((int)t.Stream.Length); W.Write(t.Stream.ToArray());
+        t.Writer.Write(50000); t.U8(1); t.U8(16);
+        t.U16(message.Length); t.Writer.Write(Encoding.Unicode.GetBytes(message));
+        t.BVarChar("standin"); t.BVarChar(""); t.Writer.Write(1);
+        U8(0xAA); U16((int)t.Stream.Length); Writer.Write(t.Stream.ToArray());
     }
 
     // Column types: 'I' bigint, 'F' float, 'D' datetime, else nvarchar.
@@ -56,10 +56,10 @@ class TokenWriter
     {
         switch (type)
         {
-            case 'I': B(0x26); B(8); break;
-            case 'F': B(0x6D); B(8); break;
-            case 'D': B(0x6F); B(8); break;
-            default: B(0xE7); U16(8000); W.Write(Collation); break;
+            case 'I': U8(0x26); U8(8); break;
+            case 'F': U8(0x6D); U8(8); break;
+            case 'D': U8(0x6F); U8(8); break;
+            default: U8(0xE7); U16(8000); Writer.Write(Collation); break;
         }
     }
 
@@ -68,33 +68,33 @@ class TokenWriter
         bool isNull = v == null || v is DBNull;
         switch (type)
         {
-            case 'I': if (isNull) B(0); else { B(8); W.Write(Convert.ToInt64(v)); } break;
-            case 'F': if (isNull) B(0); else { B(8); W.Write(Convert.ToDouble(v)); } break;
+            case 'I': if (isNull) U8(0); else { U8(8); Writer.Write(Convert.ToInt64(v)); } break;
+            case 'F': if (isNull) U8(0); else { U8(8); Writer.Write(Convert.ToDouble(v)); } break;
             case 'D':
                 DateTime d;
-                if (isNull || !Engine.TryDate(v, out d)) { B(0); break; }
-                B(8);
-                W.Write((int)(d.Date - new DateTime(1900, 1, 1)).TotalDays);
-                W.Write((int)Math.Round(d.TimeOfDay.TotalMilliseconds * 0.3));
+                if (isNull || !Engine.TryDate(v, out d)) { U8(0); break; }
+                U8(8);
+                Writer.Write((int)(d.Date - new DateTime(1900, 1, 1)).TotalDays);
+                Writer.Write((int)Math.Round(d.TimeOfDay.TotalMilliseconds * 0.3));
                 break;
             default:
                 if (isNull) { U16(0xFFFF); break; }
                 string s = Engine.Text(v);
                 if (s.Length > 4000) s = s.Substring(0, 4000);
-                U16(s.Length * 2); W.Write(Encoding.Unicode.GetBytes(s)); break;
+                U16(s.Length * 2); Writer.Write(Encoding.Unicode.GetBytes(s)); break;
         }
     }
 
     public void ResultSet(ResultSet rs)
     {
-        B(0x81); U16(rs.Columns.Count);
+        U8(0x81); U16(rs.Columns.Count);
         for (int i = 0; i < rs.Columns.Count; i++)
         {
-            W.Write(0); U16(0x0001 | 0x0008); TypeInfo(rs.Types[i]); BVarChar(rs.Columns[i]);
+            Writer.Write(0); U16(0x0001 | 0x0008); TypeInfo(rs.Types[i]); BVarChar(rs.Columns[i]);
         }
         foreach (var row in rs.Rows)
         {
-            B(0xD1);
+            U8(0xD1);
             for (int i = 0; i < row.Length; i++) Value(rs.Types[i], row[i]);
         }
     }
@@ -209,7 +209,7 @@ class TdsSession
 
     static void EnvChange(TokenWriter t, int type, byte[] value)
     {
-        t.B(0xE3); t.U16(value.Length + 1); t.B(type); t.W.Write(value);
+        t.U8(0xE3); t.U16(value.Length + 1); t.U8(type); t.Writer.Write(value);
     }
 
     static byte[] Pair(string newValue, string oldValue)
@@ -220,12 +220,12 @@ class TdsSession
     static void LoginAck(TokenWriter t)
     {
         EnvChange(t, 1, Pair("master", "master"));
-        var collation = new byte[] { 5, 0x09, 0x04, 0xD0, 0x00, 0x34, 0 };
+        var collation = new byte[] { 5 }.Concat(TokenWriter.Collation).Append((byte)0).ToArray();
         EnvChange(t, 7, collation);
         EnvChange(t, 4, Pair(PacketSize.ToString(), PacketSize.ToString()));
         var ack = new TokenWriter();
-        ack.B(1); ack.W.Write(new byte[] { 0x74, 0, 0, 4 }); ack.BVarChar("SQL Server stand-in"); ack.W.Write(new byte[] { 16, 0, 0, 0 });
-        t.B(0xAD); t.U16((int)ack.Stream.Length); t.W.Write(ack.Stream.ToArray());
+        ack.U8(1); ack.Writer.Write(new byte[] { 0x74, 0, 0, 4 }); ack.BVarChar("SQL Server stand-in"); ack.Writer.Write(new byte[] { 16, 0, 0, 0 });
+        t.U8(0xAD); t.U16((int)ack.Stream.Length); t.Writer.Write(ack.Stream.ToArray());
         t.Done(0xFD, 0, 0, 0);
     }
 
@@ -263,7 +263,7 @@ class TdsSession
         while (r.Pos < p.Length)
         {
             string pname = r.BVarChar();
-            int status = r.Byte();
+            int status = r.U8();
             object value = r.TypedValue();
             if (pname != "" && !pname.StartsWith("@")) pname = "@" + pname;
             parameters.Add((pname, value, (status & 1) != 0));
@@ -286,13 +286,13 @@ class TdsSession
         }
         WriteResults(t, results, 0xFF);
         if (error != null) { t.Error(error); t.Done(0xFE, 0x02, 0, 0); return; }
-        t.B(0x79); t.W.Write(returnStatus);
+        t.U8(0x79); t.Writer.Write(returnStatus);
         for (int i = 0; i < parameters.Count; i++)
         {
             if (!parameters[i].output) continue;
             outputs.TryGetValue(parameters[i].name, out var v);
             char type = v is long || v is int ? 'I' : v is double ? 'F' : 'S';
-            t.B(0xAC); t.U16(i); t.BVarChar(parameters[i].name); t.B(1); t.W.Write(0); t.U16(0x0001);
+            t.U8(0xAC); t.U16(i); t.BVarChar(parameters[i].name); t.U8(1); t.Writer.Write(0); t.U16(0x0001);
             t.TypeInfo(type); t.Value(type, v);
         }
         t.Done(0xFE, 0, 0xE0, 0);
@@ -305,10 +305,10 @@ class RpcReader
     readonly byte[] p;
     public int Pos;
     public RpcReader(byte[] p, int pos) { this.p = p; Pos = pos; }
-    public int Byte() { return p[Pos++]; }
+    public int U8() { return p[Pos++]; }
     public int U16() { int v = p[Pos] | (p[Pos + 1] << 8); Pos += 2; return v; }
     string Chars(int n) { string s = Encoding.Unicode.GetString(p, Pos, n * 2); Pos += n * 2; return s; }
-    public string BVarChar() { return Chars(Byte()); }
+    public string BVarChar() { return Chars(U8()); }
 
     public string ProcName()
     {
@@ -340,13 +340,13 @@ class RpcReader
     // The parameter types SqlClient sends for the pages' values: int, DateTime and strings.
     public object TypedValue()
     {
-        int type = Byte();
+        int type = U8();
         switch (type)
         {
             case 0x26: case 0x6F:
                 {
-                    Byte();
-                    int len = Byte();
+                    U8();
+                    int len = U8();
                     if (len == 0) return null;
                     var b = Take(len);
                     if (type == 0x26) return len == 1 ? b[0] : len == 2 ? BitConverter.ToInt16(b, 0) : len == 4 ? BitConverter.ToInt32(b, 0) : BitConverter.ToInt64(b, 0);
@@ -355,7 +355,7 @@ class RpcReader
             case 0xE7: case 0xA7:
                 {
                     int max = U16();
-                    Pos += 5;
+                    Pos += TokenWriter.Collation.Length;
                     byte[] b;
                     if (max == 0xFFFF) b = Plp();
                     else { int len = U16(); b = len == 0xFFFF ? null : Take(len); }
